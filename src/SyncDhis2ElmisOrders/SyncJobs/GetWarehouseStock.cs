@@ -46,7 +46,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     string plain_ifsAuth = "YOUR_IFS_USERNAME" + ":" + "YOUR_IFS_PASSWORD";
                     string ifsAuth = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(plain_ifsAuth));
 
-                    string url = "http://203.0.113.10:48080/webservices/GetStockDetails";
+                    string url = Properties.Config.Default.ifs_stock_url;
                     var stockRequest = (HttpWebRequest)WebRequest.Create(url);
 
                     stockRequest.Headers.Add("Authorization", "Basic " + ifsAuth);

@@ -38,7 +38,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     string plain_ifsAuth = ifsUsername + ":" + ifsPassword;
 
                     string ifsAuth = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(plain_ifsAuth));
-                    string url = "http://203.0.113.10:48080/webservices/CCreateDhisOrderMangement";
+                    string url = SyncDhis2ElmisOrders.Properties.Config.Default.ifs_order_url;
 
                     var post_Order = (HttpWebRequest)WebRequest.Create(url);
 
@@ -153,14 +153,14 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
             try
             {
-                DataTable sourceTable = GetData("SELECT DISTINCT MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty,   CASE      WHEN A.category NOT IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT DISTINCT customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) NOT LIKE '[A]' AND RIGHT(customerId, 1) NOT LIKE '[N]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')     WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')      --WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) NOT LIKE 'PSM'      --  THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')      ELSE 'NON-PSM'  END customerId  FROM cOrderHeader A  INNER JOIN Lines B ON A.OrderNo = B.OrderNo INNER JOIN[dbo].[stgLandavelCustomerData] C ON A.facilityUid = C.associationNo  WHERE 1 = 1 AND B.partNo IS NOT NULL AND partNo <> '' AND facilityUid = @facilityCode  GROUP BY A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType,  A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty, c.customerId",
+                DataTable sourceTable = GetData("SELECT DISTINCT A.transaction_id, MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty,   CASE      WHEN A.category NOT IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT DISTINCT customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) NOT LIKE '[A]' AND RIGHT(customerId, 1) NOT LIKE '[N]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')     WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')      /* WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) NOT LIKE 'PSM'        THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM') */      ELSE 'NON-PSM'  END customerId  FROM cOrderHeader A  INNER JOIN Lines B ON A.OrderNo = B.OrderNo INNER JOIN[dbo].[stgLandavelCustomerData] C ON A.facilityUid = C.associationNo  WHERE 1 = 1 AND B.partNo IS NOT NULL AND partNo <> '' AND facilityUid = @facilityCode  GROUP BY A.transaction_id, A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType,  A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty, c.customerId",
                     new SqlParameter("@facilityCode", facility_code ?? string.Empty));
 
                 foreach (DataRow row in sourceTable.Rows)
                 {
                     Models.LandavelOrder.ProgramOrder order = new Models.LandavelOrder.ProgramOrder();
                     
-                    int transactionID = 1;
+                    int transactionID = Convert.ToInt32(row["transaction_id"]);
 
                     //XML
                     XmlSerializer xmlText = new XmlSerializer(typeof(Models.LandavelOrder.ProgramOrder));

@@ -45,7 +45,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
         public List<Record> Record;
     }
 
-    public class Data
+    public class WaosXmlOrder
     {
         public Columns Columns;
         public Records Records;
@@ -54,7 +54,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
     public class RampClass
     {
         private static TimeSpan _timeout = new TimeSpan(0, 0, 22);
-        private static string _apiUrl = "http://203.0.113.10:48080/webservices/CCreateDhisOrderMangement";
+        private static string _apiUrl = Properties.Config.Default.ifs_order_url;
         private static string _apiUsername = "<API_USERNAME>";
         private static string _apiPassword = "<API_PASSWORD>";
 

@@ -34,7 +34,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     try
                     {
                         DataTable dt = GetData("SELECT MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category,  B.partNo, B.description, B.orderQty FROM cOrderHeader A " +
-                              " LEFT JOIN cOrderLines B ON A.OrderNo = B.OrderNo WHERE 1=1 AND partNo != ''  AND facilityUid = @facilityUid GROUP BY A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty", facLev);
+                              " LEFT JOIN Lines B ON A.OrderNo = B.OrderNo WHERE 1=1 AND partNo != ''  AND facilityUid = @facilityUid GROUP BY A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty", facLev);
 
                         foreach (DataRow dr in dt.Rows)
                         {
