@@ -32,6 +32,7 @@ namespace System.Data.SqlClient
         public SqlConnection(string connectionString)
         {
             sqlite = new SqliteConnection(connectionString);
+            sqlite.CreateCollation("TSQL", (x, y) => string.Compare(x.TrimEnd(' '), y.TrimEnd(' '), StringComparison.OrdinalIgnoreCase));
         }
 
         public void Open() => SqlException.Wrap(() => { sqlite.Open(); return 0; });

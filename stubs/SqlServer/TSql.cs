@@ -12,6 +12,9 @@ namespace System.Data.SqlClient
             sql = Regex.Replace(sql, @"\[LANDAVEL_IFS\]\.\[dbo\]\.|\[dbo\]\.|\bdbo\.", "", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bTRUNCATE\s+TABLE\b", "DELETE FROM", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bEXEC(UTE)?\s+(\w+)", "INSERT INTO $2 VALUES (0)", RegexOptions.IgnoreCase);
+            // SQL Server's default collation: text compares ignoring case and trailing spaces.
+            if (Regex.IsMatch(sql, @"\bCREATE\s+TABLE\b", RegexOptions.IgnoreCase))
+                sql = Regex.Replace(sql, @"\bN?(VAR)?CHAR\s*\(\s*(\d+|MAX)\s*\)", "$0 COLLATE TSQL", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", "INTEGER", RegexOptions.IgnoreCase);
             // A procedure becomes a view whose INSTEAD OF INSERT trigger holds the body: EXEC inserts into it.
             sql = Regex.Replace(sql, @"\bCREATE\s+PROC(EDURE)?\s+(\w+)\s+AS\s+BEGIN\b(.*)\bEND\s*;?\s*$",

@@ -5,7 +5,7 @@ namespace System.Data.SqlClient
     using System.IO;
     using System.Text.RegularExpressions;
 
-    public static class Program
+    public static class SqlCmd
     {
         public static int Main(string[] args)
         {
