@@ -1,6 +1,8 @@
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SyncDhis2ElmisOrders.Configuration;
 
@@ -44,10 +46,11 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                         {
                             string textLine = file.ReadLine();
 
-                            if (count != 0)
+                            if (count != 0 && textLine.Trim().Length > 0)
                             {
 
-                                string[] tokens = textLine.Split(',');
+                                string[] tokens = Regex.Matches(textLine, "(?<=^|,)(?:\"((?:[^\"]|\"\")*)\"|([^,]*))")
+                                    .Select(field => field.Groups[1].Success ? field.Groups[1].Value.Replace("\"\"", "\"") : field.Groups[2].Value).ToArray();
 
                                 SqlCommand command = new SqlCommand();
 
@@ -55,7 +58,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
                                 for (int i = 0; i < 17; i++)
                                 {
-                                    command.Parameters.AddWithValue("@p" + i, tokens[i]);
+                                    command.Parameters.AddWithValue("@p" + i, i < tokens.Length ? tokens[i] : "");
                                 }
 
                                 System.Console.WriteLine(query);

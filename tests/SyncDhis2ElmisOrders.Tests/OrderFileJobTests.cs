@@ -4,6 +4,7 @@ namespace SyncDhis2ElmisOrders.Tests
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
+    using System.Collections.Generic;
     using System.Xml.Serialization;
     using SyncDhis2ElmisOrders.Models;
     using SyncDhis2ElmisOrders.SyncJobs;
@@ -32,7 +33,9 @@ namespace SyncDhis2ElmisOrders.Tests
         public void LoadCsvStagesEveryRowAndLoadsEachOrderAndLineOnce()
         {
             sync.FreshDatabase();
-            string[] rows = { Row("1001", "FAC0001", Jms, "PSM0001", "120"), Row("1001", "FAC0001", Jms, "PSM0002", "60"), Row("1002", "FAC0002", "Northern Zone", "PSM0004", "40") };
+            // A quoted field with a comma and a quote, a row without its last (empty) field, a blank line.
+            string[] rows = { Row("1001", "FAC0001", Jms, "PSM0001", "120"), Row("1001", "FAC0001", Jms, "PSM0002", "60").Replace("Item PSM0002", "\"Item, \"\"30s\"\"\""),
+                Row("1002", "FAC0002", "Northern Zone", "PSM0004", "40").TrimEnd(','), "" };
 
             sync.LoadOrders(rows);
             sync.LoadOrders(rows);
@@ -43,7 +46,7 @@ namespace SyncDhis2ElmisOrders.Tests
             Assert.Equal(new object[] { "1002", "FAC0002", "2026-12-15", "Northern Zone", "ANTIMALARIALS" }, headers[1].ItemArray);
             Assert.Equal(2, headers.Count);
             var lines = sync.Query("SELECT L.OrderNo, partNo, description, orderQty FROM Lines L INNER JOIN cOrderHeader H ON H.transaction_id = L.transaction_id AND H.OrderNo = L.OrderNo ORDER BY partNo").Rows;
-            Assert.Equal(new[] { "1001 PSM0001 Item PSM0001 120", "1001 PSM0002 Item PSM0002 60", "1002 PSM0004 Item PSM0004 40" },
+            Assert.Equal(new[] { "1001 PSM0001 Item PSM0001 120", "1001 PSM0002 Item, \"30s\" 60", "1002 PSM0004 Item PSM0004 40" },
                 lines.Cast<System.Data.DataRow>().Select(l => string.Join(" ", l.ItemArray)));
             string log = File.ReadAllText(sync.Folder + "/sync.log");
             Assert.Equal(2, log.Split("SYNC TASK - START").Length - 1);
@@ -51,16 +54,18 @@ namespace SyncDhis2ElmisOrders.Tests
         }
 
         [Fact]
-        public void StrapSetsWritesTheFacilitysOrderLineAsAProgramOrder()
+        public void StrapSetsWritesEveryFacilitysOrderLinesAsProgramOrders()
         {
             sync.FreshDatabase();
-            sync.LoadOrders(Row("1001", "FAC0001", Jms, "PSM0002", "60"), Row("1001", "FAC0001", Jms, "", "5"));
+            sync.LoadOrders(Row("1001", "FAC0001", Jms, "PSM0002", "60"), Row("1001", "FAC0001", Jms, "", "5"), Row("1002", "FAC0002", Jms, "PSM0004", "40"));
 
             new StrapSets().generateOrder().Wait();
 
-            LandavelOrder.ProgramOrder order;
+            List<LandavelOrder.ProgramOrder> orders;
             using (FileStream file = File.OpenRead("file.xml"))
-                order = (LandavelOrder.ProgramOrder)new XmlSerializer(typeof(LandavelOrder.ProgramOrder)).Deserialize(file);
+                orders = (List<LandavelOrder.ProgramOrder>)new XmlSerializer(typeof(List<LandavelOrder.ProgramOrder>)).Deserialize(file);
+            Assert.Equal(new[] { "1001", "1002" }, orders.Select(o => o.orderNo).OrderBy(o => o));
+            LandavelOrder.ProgramOrder order = orders.Single(o => o.orderNo == "1001");
             Assert.Equal(("1001", "FAC0001", Jms, new DateTime(2026, 12, 15)), (order.orderNo, order.facilityUid, order.warehouseZone, order.orderDeadline));
             LandavelOrder.OrderedItem line = Assert.Single(order.OrderedItems);
             Assert.Equal(("PSM0002", "Item PSM0002", 60), (line.partNo, line.description, line.orderQty));
@@ -71,11 +76,13 @@ namespace SyncDhis2ElmisOrders.Tests
         public void PostXmlOrderByFacilityNestsTheLinesUnderTheirOrder()
         {
             sync.FreshDatabase();
-            sync.LoadOrders(Row("1001", "FAC0001", Jms, "PSM0001", "120"), Row("1001", "FAC0001", Jms, "PSM0002", "60"), Row("1001", "FAC0001", Jms, "", "5"));
+            sync.LoadOrders(Row("1001", "FAC0001", Jms, "PSM0001", "120"), Row("1001", "FAC0001", Jms, "PSM0002", "60"), Row("1001", "FAC0001", Jms, "", "5"), Row("1002", "FAC0002", Jms, "PSM0004", "40"));
 
             new PostXmlOrder_byFacility().generateOrder().Wait();
 
-            XElement header = Assert.Single(XDocument.Load(@"C:\HMIS_ORDERING\Aug_26.xml").Root.Elements("cOrderHeader"));
+            var headers = XDocument.Load(@"C:\HMIS_ORDERING\Aug_26.xml").Root.Elements("cOrderHeader");
+            Assert.Equal(new[] { "1001", "1002" }, headers.Select(h => h.Element("OrderNo").Value).OrderBy(o => o));
+            XElement header = headers.Single(h => h.Element("OrderNo").Value == "1001");
             Assert.Equal(("1001", "FAC0001", "15-12-2026"), (header.Element("OrderNo").Value, header.Element("facilityUid").Value, header.Element("orderDeadline").Value));
             Assert.Equal(new[] { "PSM0001 120", "PSM0002 60" }, header.Elements("Lines").Select(l => l.Element("partNo").Value + " " + l.Element("orderQty").Value));
         }

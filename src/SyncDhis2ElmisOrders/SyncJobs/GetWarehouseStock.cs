@@ -9,6 +9,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
     using System.Data.SqlClient;
     using System.IO;
     using System.Net;
+    using System.Security;
     using System.Text;
     using System.Xml;
     using System.Xml.Serialization;
@@ -54,7 +55,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     stockRequest.Accept = "text/xml";
                     stockRequest.Method = "POST";
 
-                    string stockRequest_StockData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:get=\"http://getstockdetails.managedhisintegration.webservices.ifsworld.com/\">\r\n" + "                                    <soapenv:Header/>\r\n" + "                                    <soapenv:Body>\r\n" + "                                        <get:getStock>\r\n" + "                                            <!--Optional:-->\r\n" + "                                            <partNo>" + commodity + "</partNo></get:getStock></soapenv:Body></soapenv:Envelope>";
+                    string stockRequest_StockData = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:get=\"http://getstockdetails.managedhisintegration.webservices.ifsworld.com/\">\r\n" + "                                    <soapenv:Header/>\r\n" + "                                    <soapenv:Body>\r\n" + "                                        <get:getStock>\r\n" + "                                            <!--Optional:-->\r\n" + "                                            <partNo>" + SecurityElement.Escape(commodity) + "</partNo></get:getStock></soapenv:Body></soapenv:Envelope>";
 
                     using (var streamWriter = new StreamWriter(stockRequest.GetRequestStream()))
                     {
@@ -102,6 +103,10 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                                     row["part_number"] = item.partNo;
                                     row["part_description"] = item.partDescription;
                                     row["qty"] = item.qtyOnhand;
+                                    if (item.expirationDateSpecified)
+                                    {
+                                        row["expiry_date"] = item.expirationDate;
+                                    }
                                     row["lst_chg_date"] = item.lastActivityDate;
 
                                     list.Rows.Add(row);
@@ -139,8 +144,9 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                         }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    Console.WriteLine(e);
                 }
             }
         }

@@ -10,6 +10,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
     using System.Data.SqlClient;
     using System.IO;
     using System.Net;
+    using System.Security;
     using System.Text;
     using System.Xml;
     using System.Xml.Serialization;
@@ -17,6 +18,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
     public class PostDhis2Orders
     {
         GetOrderMetaData getFacilities = new GetOrderMetaData();
+        GetTransactionId_byFacility getTransactions = new GetTransactionId_byFacility();
 
         public void GenerateDhis2Order()
         {
@@ -27,6 +29,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
             int transaction_id; 
 
             for (int i = 0; i < facilities.Count; i++)
+            foreach (int transactionId in getTransactions.getTransactions(facilities[i]))
             {
                 string facilityCode = facilities[i];
 
@@ -47,7 +50,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     post_Order.Accept = "text/xml";
                     post_Order.Method = "POST";
 
-                    String soapBody = CreateSoapEnvelope(facilityCode);
+                    String soapBody = CreateSoapEnvelope(facilityCode, transactionId);
 
                     //DETERMINE IF XML IS WELL-FORMED
                     XmlDocument soapDoc = new XmlDocument();
@@ -62,7 +65,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                         if (soapEnvelopeBody[1].Name == "soapenv:Body")
                         {
 
-                            foreach (XmlNode order in soapEnvelope.ChildNodes)
+                            foreach (XmlNode order in soapEnvelopeBody[1].ChildNodes)
                             {
                                 string transactionID = soapEnvelopeBody[1].FirstChild.FirstChild.FirstChild.InnerText; ;
 
@@ -131,8 +134,9 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                                             }
                                         }
                                     }
-                                    catch
+                                    catch (Exception e)
                                     {
+                                        Console.WriteLine(e);
                                     }
                                 }
                             }
@@ -146,15 +150,15 @@ namespace SyncDhis2ElmisOrders.SyncJobs
             }
         }
 
-        private String CreateSoapEnvelope(string facility_code)
+        private String CreateSoapEnvelope(string facility_code, int transaction_id)
         {
             DataSet xmlData = new DataSet();
             string log_file = SyncDhis2ElmisOrders.Properties.Config.Default.log_url;
 
             try
             {
-                DataTable sourceTable = GetData("SELECT DISTINCT A.transaction_id, MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty,   CASE      WHEN A.category NOT IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT DISTINCT customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) NOT LIKE '[A]' AND RIGHT(customerId, 1) NOT LIKE '[N]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')     WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')      /* WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) NOT LIKE 'PSM'        THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM') */      ELSE 'NON-PSM'  END customerId  FROM cOrderHeader A  INNER JOIN Lines B ON A.OrderNo = B.OrderNo INNER JOIN[dbo].[stgLandavelCustomerData] C ON A.facilityUid = C.associationNo  WHERE 1 = 1 AND B.partNo IS NOT NULL AND partNo <> '' AND facilityUid = @facilityCode  GROUP BY A.transaction_id, A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType,  A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty, c.customerId",
-                    new SqlParameter("@facilityCode", facility_code ?? string.Empty));
+                DataTable sourceTable = GetData("SELECT DISTINCT A.transaction_id, MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty,   CASE      WHEN A.category NOT IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT DISTINCT customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) NOT LIKE '[A]' AND RIGHT(customerId, 1) NOT LIKE '[N]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')     WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')      /* WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) NOT LIKE 'PSM'        THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM') */      ELSE 'NON-PSM'  END customerId  FROM cOrderHeader A  INNER JOIN Lines B ON A.OrderNo = B.OrderNo INNER JOIN[dbo].[stgLandavelCustomerData] C ON A.facilityUid = C.associationNo  WHERE 1 = 1 AND B.partNo IS NOT NULL AND partNo <> '' AND facilityUid = @facilityCode AND A.transaction_id = @transactionId  GROUP BY A.transaction_id, A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType,  A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty, c.customerId",
+                    new SqlParameter("@facilityCode", facility_code ?? string.Empty), new SqlParameter("@transactionId", transaction_id));
 
                 foreach (DataRow row in sourceTable.Rows)
                 {
@@ -196,19 +200,19 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                                         "                                        <ccr:createOrder>\r\n" +
                                         "                                            <cOrderHeader>\r\n" +
                                         "                                                <transactionId>" + transactionID.ToString() + "</transactionId>" +
-                                        "<orderNo>" + orderNo.ToString() + "</orderNo>" +
+                                        "<orderNo>" + SecurityElement.Escape(orderNo) + "</orderNo>" +
                                         "<orderDate>" + orderDate.ToString("dd/MM/yyyy") + "</orderDate>" +
                                         "<orderPrepDate>" + preparationDate.ToString("dd/MM/yyyy") + "</orderPrepDate>" +
                                         "<orderDeadline>" + deadline.ToString("dd/MM/yyyy") + "</orderDeadline>" +
-                                        "<district>" + district.ToString() + "</district>" +
-                                        "<subCountry>" + subCounty.ToString() + "</subCountry>" +
-                                        "<facilityUid>" + code.ToString() + "</facilityUid>" +
-                                        "<cycle>" + cycle.ToString() + "</cycle>" +
-                                        "<orderType>" + orderType.ToString() + "</orderType>" +
-                                        "<warehouseZone>" + warehouseZone.ToString() + "</warehouseZone>" +
-                                        "<warehouse>" + warehouse.ToString() + "</warehouse>" +
-                                        "<routEmerg>" + routeEmerg.ToString() + "</routEmerg>" +
-                                        "<category>" + category.ToString() + "</category>" +
+                                        "<district>" + SecurityElement.Escape(district) + "</district>" +
+                                        "<subCountry>" + SecurityElement.Escape(subCounty) + "</subCountry>" +
+                                        "<facilityUid>" + SecurityElement.Escape(code) + "</facilityUid>" +
+                                        "<cycle>" + SecurityElement.Escape(cycle) + "</cycle>" +
+                                        "<orderType>" + SecurityElement.Escape(orderType) + "</orderType>" +
+                                        "<warehouseZone>" + SecurityElement.Escape(warehouseZone) + "</warehouseZone>" +
+                                        "<warehouse>" + SecurityElement.Escape(warehouse) + "</warehouse>" +
+                                        "<routEmerg>" + SecurityElement.Escape(routeEmerg) + "</routEmerg>" +
+                                        "<category>" + SecurityElement.Escape(category) + "</category>" +
                                                                                             lines +
                                         "</cOrderHeader>" +
                                         "</ccr:createOrder>" +
@@ -221,7 +225,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.StackTrace);
+                Console.WriteLine(e);
             }
             return null;
         }
@@ -252,8 +256,8 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     //LINES 
                     string soapoutputlinenos = "<lines>\r\n" +
                                     "                                    <!--Optional:-->" +
-                                    "<partNo>" + lineRow["partNo"]?.ToString() + "</partNo>" +
-                                    "<description>" + lineRow["description"]?.ToString() + "</description>" +
+                                    "<partNo>" + SecurityElement.Escape(lineRow["partNo"]?.ToString()) + "</partNo>" +
+                                    "<description>" + SecurityElement.Escape(lineRow["description"]?.ToString()) + "</description>" +
                                     "<orderQty>" + lineRow["orderQty"]?.ToString() + "</orderQty>" +
                                     "</lines>";
 

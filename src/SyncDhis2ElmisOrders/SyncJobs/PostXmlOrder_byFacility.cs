@@ -22,6 +22,8 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
             await Task.Run(() =>
             {
+                DataSet orders = new DataSet("Document");
+
                 //GET FACILITY CODE
                 List<string> facilities = new List<string>();
                 facilities = facilityList.getFacilities();
@@ -58,8 +60,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                                 string ss = dsResult.GetXml();
                                 Console.WriteLine(ss);
 
-                                //WRITE XML FILE
-                                dsResult.WriteXml("C:\\HMIS_ORDERING\\Aug_26.xml");
+                                orders.Merge(dsResult);
                             }
                             catch (Exception e)
                             {
@@ -72,6 +73,16 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     {
                         Console.WriteLine(e.StackTrace);
                     }
+                }
+
+                //WRITE XML FILE
+                try
+                {
+                    orders.WriteXml("C:\\HMIS_ORDERING\\Aug_26.xml");
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.StackTrace);
                 }
             });
         }

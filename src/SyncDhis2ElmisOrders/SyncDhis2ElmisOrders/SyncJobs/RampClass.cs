@@ -140,8 +140,9 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
         //Create soap envelope flow
 
-        private XmlDocument CreateSoapEnvelope()
+        private List<XmlDocument> CreateSoapEnvelope()
         {
+            List<XmlDocument> envelopes = new List<XmlDocument>();
             DataSet ds = new DataSet();
             var log_file = Properties.Config.Default.log_url;
             GetOrderMetaData facilityList = new GetOrderMetaData();
@@ -155,7 +156,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                 try
                 {
                     DataTable dt = GetData("SELECT MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category,  B.partNo, B.description, B.orderQty FROM cOrderHeader A " +
-                      " LEFT JOIN cOrderLines B ON A.OrderNo = B.OrderNo WHERE 1=1 AND partNo != ''  AND facilityUid = @facilityUid GROUP BY A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty", facLev);
+                      " LEFT JOIN Lines B ON A.OrderNo = B.OrderNo WHERE 1=1 AND partNo != ''  AND facilityUid = @facilityUid GROUP BY A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty", facLev);
 
                     foreach (DataRow dr in dt.Rows)
                     {
@@ -204,29 +205,29 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
                         string soapString = @"<?xml version=""1.0"" encoding=""utf-8""?>
                             <soapenv:Envelope xmlns:soapenv=""http://schemas.xmlsoap.org/soap/envelope/"" xmlns:ccr=""http://ccreatedhisordermangement.managedhisintegration.webservices.ifsworld.com/"">
-                            <soapenv:Header>
+                            <soapenv:Header/>
                             <soapenv:Body><ccr:createOrder>
                                 <cOrderHeader>
-                                    <transactionId>" + transId.ToString() + "</transactionId><orderNo>" + orderNo.ToString() + "</orderNo><orderDate>" + orderDate.ToString("dd/MM/yyyy") + "</orderDate><orderPrepDate>" + orderPrepDate.ToString("dd/MM/yyyy") + "</orderPrepDate><orderDeadline>" + orderDeadline.ToString("dd/MM/yyyy") + "</orderDeadline><district>" + district.ToString() + "</district><subCountry>" + County.ToString() + "</subCountry><facilityUid>" + facilityUid.ToString() + "</facilityUid><cycle>" + cycle.ToString() + "</cycle><orderType>" + orderType.ToString() + "</orderType><warehouseZone>" + warehouseZone.ToString() + "</warehouseZone><warehouse>" + warehouse.ToString() + "</warehouse><routEmerg>" + routEmerg.ToString() + "</routEmerg><category>" + category.ToString() + "</category><lines><partNo>" + partNo.ToString() + "</partNo> <description>" + descriptor.ToString() + "</description> <orderQty>" + qty.ToString() + "</orderQty> </lines> </cOrderHeader></ccr:createOrder></soapenv:Body></soapenv:Header></soapenv:Envelope>";
+                                    <transactionId>" + transId.ToString() + "</transactionId><orderNo>" + orderNo.ToString() + "</orderNo><orderDate>" + orderDate.ToString("dd/MM/yyyy") + "</orderDate><orderPrepDate>" + orderPrepDate.ToString("dd/MM/yyyy") + "</orderPrepDate><orderDeadline>" + orderDeadline.ToString("dd/MM/yyyy") + "</orderDeadline><district>" + district.ToString() + "</district><subCountry>" + County.ToString() + "</subCountry><facilityUid>" + facilityUid.ToString() + "</facilityUid><cycle>" + cycle.ToString() + "</cycle><orderType>" + orderType.ToString() + "</orderType><warehouseZone>" + warehouseZone.ToString() + "</warehouseZone><warehouse>" + warehouse.ToString() + "</warehouse><routEmerg>" + routEmerg.ToString() + "</routEmerg><category>" + category.ToString() + "</category><lines><partNo>" + partNo.ToString() + "</partNo> <description>" + descriptor.ToString() + "</description> <orderQty>" + qty.ToString() + "</orderQty> </lines> </cOrderHeader></ccr:createOrder></soapenv:Body></soapenv:Envelope>";
 
                         string temp_ = soapString;
 
-                        string xmlSchemaString = temp_.Replace("<subCountry>", "<subCountry><![CDATA[").Replace("</subCountry>", "]]></subCountry>").Replace("<description>", "]]><description>").Replace("</description>", "]]></description>");
+                        string xmlSchemaString = temp_.Replace("<district>", "<district><![CDATA[").Replace("</district>", "]]></district>").Replace("<subCountry>", "<subCountry><![CDATA[").Replace("</subCountry>", "]]></subCountry>").Replace("<description>", "<description><![CDATA[").Replace("</description>", "]]></description>");
 
                         XmlDocument soapEnvelopeXml = new XmlDocument();
-                        soapEnvelopeXml.LoadXml(soapString);
+                        soapEnvelopeXml.LoadXml(xmlSchemaString);
 
                         transId++;
-                        return soapEnvelopeXml;
+                        envelopes.Add(soapEnvelopeXml);
                     }
                 }
 
                 catch (Exception e)
                 {
-                    Console.WriteLine(e.StackTrace);
+                    Console.WriteLine(e);
                 }
             }
-            return null;
+            return envelopes;
         }
 
         private static void InsertSoapEnvelopeIntoWebRequest(XmlDocument soapEnvelopeXml, HttpWebRequest webRequest)

@@ -22,6 +22,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
         public async Task generateOrder()
         {
             ISerialization dataContractSerializer = new DataContractSerializerUtility();
+            List<Models.LandavelOrder.ProgramOrder> orders = new List<Models.LandavelOrder.ProgramOrder>();
 
             await Task.Run(() =>
             {
@@ -40,7 +41,6 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                         {
 
                             var objFilter = new Models.LandavelOrder.ProgramOrder();
-                            System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(Models.LandavelOrder.ProgramOrder));
 
                             int transId = 1;
 
@@ -81,13 +81,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
                             objFilter.OrderedItems = objline;
 
-                            using (FileStream fileStream = File.Create("file.xml"))
-                            {
-                                ser.Serialize(fileStream, objFilter);
-                            }
-                            TextWriter textWriter = new StreamWriter("C:\\HMIS_ORDERING\\check.xml");
-                            ser.Serialize(textWriter, objFilter);
-                            textWriter.Close();
+                            orders.Add(objFilter);
                         }
                     }
 
@@ -96,6 +90,22 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                         Console.WriteLine(e.StackTrace);
                     }
 
+                }
+
+                try
+                {
+                    System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(List<Models.LandavelOrder.ProgramOrder>));
+                    using (FileStream fileStream = File.Create("file.xml"))
+                    {
+                        ser.Serialize(fileStream, orders);
+                    }
+                    TextWriter textWriter = new StreamWriter("C:\\HMIS_ORDERING\\check.xml");
+                    ser.Serialize(textWriter, orders);
+                    textWriter.Close();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.StackTrace);
                 }
             });
         }
