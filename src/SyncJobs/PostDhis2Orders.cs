@@ -183,12 +183,12 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     var routeEmerg = order.routeEmerg = row["routeEmerg"].ToString();
                     var category = order.category = row["category"].ToString();
 
-                    var lineNo = new Models.LandavelOrder.OrderedItem();
-                    var partNo = lineNo.partNo = row["partNo"].ToString();
-                    var description = lineNo.description = row["description"].ToString();
-                    var orderQty = lineNo.orderQty = Convert.ToInt32(row["orderQty"].ToString());
+                    var line = new Models.LandavelOrder.OrderedItem();
+                    var partNo = line.partNo = row["partNo"].ToString();
+                    var description = line.description = row["description"].ToString();
+                    var orderQty = line.orderQty = Convert.ToInt32(row["orderQty"].ToString());
 
-                    Models.LandavelOrder.OrderedItem[] orderedItem = { lineNo };
+                    Models.LandavelOrder.OrderedItem[] orderedItem = { line };
 
                     order.OrderedItems = orderedItem;
 

@@ -31,57 +31,57 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
                 for (int i = 0; i < facList.Count; i++)
                 {
-                    string facLev = facList[i];
+                    string facilityCode = facList[i];
                     try
                     {
                         DataTable dt = GetData("SELECT MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category,  B.partNo, B.description, B.orderQty FROM cOrderHeader A " +
-                              " LEFT JOIN Lines B ON A.OrderNo = B.OrderNo WHERE 1=1 AND partNo != ''  AND facilityUid = @facilityUid GROUP BY A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty", facLev);
+                              " LEFT JOIN Lines B ON A.OrderNo = B.OrderNo WHERE 1=1 AND partNo != ''  AND facilityUid = @facilityUid GROUP BY A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty", facilityCode);
 
                         foreach (DataRow dr in dt.Rows)
                         {
 
-                            var objFilter = new Models.LandavelOrder.ProgramOrder();
+                            var order = new Models.LandavelOrder.ProgramOrder();
 
                             int transId = 1;
 
-                            objFilter.orderNo = dr["orderNo"].ToString();
-                            string orderNo = objFilter.orderNo;
-                            objFilter.orderDate = Convert.ToDateTime(dr["orderDate"].ToString());
-                            DateTime orderDate = objFilter.orderDate;
-                            objFilter.orderPrepDate = Convert.ToDateTime(dr["orderPrepDate"].ToString());
-                            DateTime orderPrepDate = objFilter.orderPrepDate;
-                            objFilter.orderDeadline = Convert.ToDateTime(dr["orderDeadline"].ToString());
-                            DateTime orderDeadline = objFilter.orderDeadline;
-                            objFilter.district = dr["district"].ToString();
-                            string district = objFilter.district;
-                            objFilter.subCounty = dr["subCounty"].ToString();
-                            string County = objFilter.subCounty;
-                            objFilter.facilityUid = dr["facilityUid"].ToString();
-                            string facilityUid = objFilter.facilityUid;
-                            objFilter.cycle = dr["cycle"].ToString();
-                            string cycle = objFilter.cycle;
-                            objFilter.orderType = dr["orderType"].ToString();
-                            string orderType = objFilter.orderType;
-                            objFilter.warehouse = dr["warehouse"].ToString();
-                            string warehouse = objFilter.warehouse;
-                            objFilter.warehouseZone = dr["warehouseZone"].ToString();
-                            string warehouseZone = objFilter.warehouseZone;
-                            objFilter.routeEmerg = dr["routeEmerg"].ToString();
-                            string routEmerg = objFilter.routeEmerg;
-                            objFilter.category = dr["category"].ToString();
-                            string category = objFilter.category;
-                            Models.LandavelOrder.OrderedItem objLine = new Models.LandavelOrder.OrderedItem();
+                            order.orderNo = dr["orderNo"].ToString();
+                            string orderNo = order.orderNo;
+                            order.orderDate = Convert.ToDateTime(dr["orderDate"].ToString());
+                            DateTime orderDate = order.orderDate;
+                            order.orderPrepDate = Convert.ToDateTime(dr["orderPrepDate"].ToString());
+                            DateTime orderPrepDate = order.orderPrepDate;
+                            order.orderDeadline = Convert.ToDateTime(dr["orderDeadline"].ToString());
+                            DateTime orderDeadline = order.orderDeadline;
+                            order.district = dr["district"].ToString();
+                            string district = order.district;
+                            order.subCounty = dr["subCounty"].ToString();
+                            string subCounty = order.subCounty;
+                            order.facilityUid = dr["facilityUid"].ToString();
+                            string facilityUid = order.facilityUid;
+                            order.cycle = dr["cycle"].ToString();
+                            string cycle = order.cycle;
+                            order.orderType = dr["orderType"].ToString();
+                            string orderType = order.orderType;
+                            order.warehouse = dr["warehouse"].ToString();
+                            string warehouse = order.warehouse;
+                            order.warehouseZone = dr["warehouseZone"].ToString();
+                            string warehouseZone = order.warehouseZone;
+                            order.routeEmerg = dr["routeEmerg"].ToString();
+                            string routEmerg = order.routeEmerg;
+                            order.category = dr["category"].ToString();
+                            string category = order.category;
+                            Models.LandavelOrder.OrderedItem line = new Models.LandavelOrder.OrderedItem();
 
-                            objLine.partNo = dr["partNo"].ToString();
-                            string partNo = objLine.partNo;
-                            objLine.description = dr["description"].ToString();
-                            string descriptor = objLine.description;
-                            var qty = objLine.orderQty = Convert.ToInt32(dr["orderQty"].ToString());
-                            Models.LandavelOrder.OrderedItem[] objline = new Models.LandavelOrder.OrderedItem[] { objLine };
+                            line.partNo = dr["partNo"].ToString();
+                            string partNo = line.partNo;
+                            line.description = dr["description"].ToString();
+                            string description = line.description;
+                            var qty = line.orderQty = Convert.ToInt32(dr["orderQty"].ToString());
+                            Models.LandavelOrder.OrderedItem[] objline = new Models.LandavelOrder.OrderedItem[] { line };
 
-                            objFilter.OrderedItems = objline;
+                            order.OrderedItems = objline;
 
-                            orders.Add(objFilter);
+                            orders.Add(order);
                         }
                     }
 

@@ -27,9 +27,9 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                 };
 
                 System.IO.File.AppendAllLines(log_file, bkline);
-                string[] sdfs = new string[] { System.DateTime.Now.ToString() + " : SYNC TASK - START: ACQUIRING ORDER INFORMATION FROM DHIS2. PLEASE WAIT . . . . . " };
+                string[] log_entry = new string[] { System.DateTime.Now.ToString() + " : SYNC TASK - START: ACQUIRING ORDER INFORMATION FROM DHIS2. PLEASE WAIT . . . . . " };
 
-                System.IO.File.AppendAllLines(log_file, sdfs);
+                System.IO.File.AppendAllLines(log_file, log_entry);
 
                 string connectionString = DatabaseConnection.getLocalConnectionString();
 
@@ -69,9 +69,9 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
                                 SqlCommand command2 = new SqlCommand("EXEC proc_LoadDhis2Orders", connection);
                                 command2.ExecuteNonQuery();
-                                string[] openMrs1 = new string[] { System.DateTime.Now.ToString() + " INFO: Order data loaded into Core Tables." };
+                                string[] log_entry_loaded = new string[] { System.DateTime.Now.ToString() + " INFO: Order data loaded into Core Tables." };
 
-                                System.IO.File.AppendAllLines(log_file, openMrs1);
+                                System.IO.File.AppendAllLines(log_file, log_entry_loaded);
                             }
 
                             count++;

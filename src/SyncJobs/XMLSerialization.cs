@@ -3,7 +3,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
     using System;
     using System.ComponentModel;
 
-    #region XML Log Info
+    #region WAOS XML report columns
 
     public class Category
     {
