@@ -22,8 +22,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
         {
 
             //GET COMMODTIES LIST
-            List<string> Commodities = new List<string>();
-            Commodities = getCommodities.getPartNumbers();
+            List<string> Commodities = getCommodities.getPartNumbers();
 
             //TRUNCATE STAGE TABLE
             using (SqlConnection conn = new SqlConnection(DatabaseConnection.getLocalConnectionString()))
@@ -88,12 +87,12 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                                 list.Columns.Add(new DataColumn("qty"));
 
                                 DataColumn expDate = new DataColumn();
-                                expDate.DataType = System.Type.GetType("System.DateTime");
+                                expDate.DataType = typeof(DateTime);
                                 expDate.ColumnName = "expiry_date";
                                 list.Columns.Add(new DataColumn("expiry_date"));
 
                                 DataColumn lastActivityDate = new DataColumn();
-                                lastActivityDate.DataType = System.Type.GetType("System.DateTime");
+                                lastActivityDate.DataType = typeof(DateTime);
                                 lastActivityDate.ColumnName = "lst_chg_date";
                                 list.Columns.Add(new DataColumn("lst_chg_date"));
 

@@ -23,8 +23,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
         public void GenerateDhis2Order()
         {
             //GET FACILITY CODE
-            List<string> facilities = new List<string>();
-            facilities = getFacilities.getFacilities();
+            List<string> facilities = getFacilities.getFacilities();
 
             int transaction_id; 
 
@@ -59,7 +58,6 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     if (soapDoc.DocumentElement.Name == "soapenv:Envelope")
                     {
                         XmlElement soapEnvelope = soapDoc.DocumentElement;
-                        XmlNodeList soapHeader = soapEnvelope.SelectNodes("/createOrder/cOrderHeader");
                         XmlNodeList soapEnvelopeBody = soapEnvelope.ChildNodes;
 
                         if (soapEnvelopeBody[1].Name == "soapenv:Body")
@@ -67,7 +65,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
                             foreach (XmlNode order in soapEnvelopeBody[1].ChildNodes)
                             {
-                                string transactionID = soapEnvelopeBody[1].FirstChild.FirstChild.FirstChild.InnerText; ;
+                                string transactionID = soapEnvelopeBody[1].FirstChild.FirstChild.FirstChild.InnerText;
 
                                 if (transactionID != null)
                                 {
@@ -152,9 +150,6 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
         private String CreateSoapEnvelope(string facility_code, int transaction_id)
         {
-            DataSet xmlData = new DataSet();
-            string log_file = SyncDhis2ElmisOrders.Properties.Config.Default.log_url;
-
             try
             {
                 DataTable sourceTable = GetData("SELECT DISTINCT A.transaction_id, MAX(A.OrderNo) as OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType, A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty,   CASE      WHEN A.category NOT IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT DISTINCT customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) NOT LIKE '[A]' AND RIGHT(customerId, 1) NOT LIKE '[N]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')     WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) = 'PSM'          THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM')      /* WHEN A.category IN('FAMILY PLANNING COMMODITIES (LANDAVEL)', 'MATERNAL HEALTH COMMODITIES') AND LEFT(B.partNo, 3) NOT LIKE 'PSM'        THEN(SELECT TOP 1 customerId FROM[dbo].[stgLandavelCustomerData] WHERE RIGHT(customerId, 1) = '[A]' AND associationNo = A.facilityUid AND LEFT(customerId, 3) LIKE 'PSM') */      ELSE 'NON-PSM'  END customerId  FROM cOrderHeader A  INNER JOIN Lines B ON A.OrderNo = B.OrderNo INNER JOIN[dbo].[stgLandavelCustomerData] C ON A.facilityUid = C.associationNo  WHERE 1 = 1 AND B.partNo IS NOT NULL AND partNo <> '' AND facilityUid = @facilityCode AND A.transaction_id = @transactionId  GROUP BY A.transaction_id, A.OrderNo, A.orderDate, A.orderPrepDate, A.orderDeadline, A.district, A.subCounty, A.facilityUid, A.cycle, A.orderType,  A.warehouse, A.warehouseZone, A.routeEmerg, A.category, B.partNo, B.description, B.orderQty, c.customerId",
@@ -165,9 +160,6 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     Models.LandavelOrder.ProgramOrder order = new Models.LandavelOrder.ProgramOrder();
                     
                     int transactionID = Convert.ToInt32(row["transaction_id"]);
-
-                    //XML
-                    XmlSerializer xmlText = new XmlSerializer(typeof(Models.LandavelOrder.ProgramOrder));
 
                     var orderNo = order.orderNo = row["orderNo"].ToString();
                     var orderDate = order.orderDate = Convert.ToDateTime(row["orderDate"].ToString());
@@ -188,9 +180,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     var description = line.description = row["description"].ToString();
                     var orderQty = line.orderQty = Convert.ToInt32(row["orderQty"].ToString());
 
-                    Models.LandavelOrder.OrderedItem[] orderedItem = { line };
-
-                    order.OrderedItems = orderedItem;
+                    order.OrderedItems = new Models.LandavelOrder.OrderedItem[] { line };
 
                     var lines = orderLines(code, orderNo);
 

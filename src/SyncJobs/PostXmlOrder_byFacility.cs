@@ -25,8 +25,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                 DataSet orders = new DataSet("Document");
 
                 //GET FACILITY CODE
-                List<string> facilities = new List<string>();
-                facilities = facilityList.getFacilities();
+                List<string> facilities = facilityList.getFacilities();
 
                 for (int i = 0; i < facilities.Count; i++)
                 {
@@ -35,8 +34,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     try
                     {
                         //GET TRANSACTION ID
-                        List<int> transactions = new List<int>();
-                        transactions = transactionList.getTransactions(facilityCode);
+                        List<int> transactions = transactionList.getTransactions(facilityCode);
 
                         int ii = 0;
                         while (ii < transactions.Count)
@@ -57,8 +55,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                                 // Add relation to the dataset
                                 dsResult.Relations.Add(relation);
 
-                                string ss = dsResult.GetXml();
-                                Console.WriteLine(ss);
+                                Console.WriteLine(dsResult.GetXml());
 
                                 orders.Merge(dsResult);
                             }
@@ -95,7 +92,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
             Console.WriteLine(queryHeaderLines);
 
             SqlCommand Command = new SqlCommand(queryHeaderLines);
-            Command.Parameters.AddWithValue("@facilityCode", facility_code.ToString());
+            Command.Parameters.AddWithValue("@facilityCode", facility_code);
             using (SqlConnection Connect = new SqlConnection(sqlConn))
             using (SqlDataAdapter RetrieveData = new SqlDataAdapter())
             {

@@ -143,12 +143,9 @@ namespace SyncDhis2ElmisOrders.SyncJobs
         private List<XmlDocument> CreateSoapEnvelope()
         {
             List<XmlDocument> envelopes = new List<XmlDocument>();
-            DataSet ds = new DataSet();
-            var log_file = Properties.Config.Default.log_url;
             GetOrderMetaData facilityList = new GetOrderMetaData();
 
-            List<string> facList = new List<string>();
-            facList = facilityList.getFacilities();
+            List<string> facList = facilityList.getFacilities();
 
             for (int i = 0; i < facList.Count; i++)
             {
@@ -161,7 +158,6 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                     foreach (DataRow dr in dt.Rows)
                     {
                         Models.LandavelOrder.ProgramOrder order = new Models.LandavelOrder.ProgramOrder();
-                        System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(Models.LandavelOrder.ProgramOrder));
 
                         int transId = 1;
 
@@ -199,20 +195,16 @@ namespace SyncDhis2ElmisOrders.SyncJobs
                         string description = line.description;
                         var qty = line.orderQty = Convert.ToInt32(dr["orderQty"].ToString());
 
-                        Models.LandavelOrder.OrderedItem[] objline = new Models.LandavelOrder.OrderedItem[] { line };
-
-                        order.OrderedItems = objline;
+                        order.OrderedItems = new Models.LandavelOrder.OrderedItem[] { line };
 
                         string soapString = @"<?xml version=""1.0"" encoding=""utf-8""?>
                             <soapenv:Envelope xmlns:soapenv=""http://schemas.xmlsoap.org/soap/envelope/"" xmlns:ccr=""http://ccreatedhisordermangement.managedhisintegration.webservices.ifsworld.com/"">
                             <soapenv:Header/>
                             <soapenv:Body><ccr:createOrder>
                                 <cOrderHeader>
-                                    <transactionId>" + transId.ToString() + "</transactionId><orderNo>" + orderNo.ToString() + "</orderNo><orderDate>" + orderDate.ToString("dd/MM/yyyy") + "</orderDate><orderPrepDate>" + orderPrepDate.ToString("dd/MM/yyyy") + "</orderPrepDate><orderDeadline>" + orderDeadline.ToString("dd/MM/yyyy") + "</orderDeadline><district>" + district.ToString() + "</district><subCountry>" + subCounty.ToString() + "</subCountry><facilityUid>" + facilityUid.ToString() + "</facilityUid><cycle>" + cycle.ToString() + "</cycle><orderType>" + orderType.ToString() + "</orderType><warehouseZone>" + warehouseZone.ToString() + "</warehouseZone><warehouse>" + warehouse.ToString() + "</warehouse><routEmerg>" + routEmerg.ToString() + "</routEmerg><category>" + category.ToString() + "</category><lines><partNo>" + partNo.ToString() + "</partNo> <description>" + description.ToString() + "</description> <orderQty>" + qty.ToString() + "</orderQty> </lines> </cOrderHeader></ccr:createOrder></soapenv:Body></soapenv:Envelope>";
+                                    <transactionId>" + transId.ToString() + "</transactionId><orderNo>" + orderNo + "</orderNo><orderDate>" + orderDate.ToString("dd/MM/yyyy") + "</orderDate><orderPrepDate>" + orderPrepDate.ToString("dd/MM/yyyy") + "</orderPrepDate><orderDeadline>" + orderDeadline.ToString("dd/MM/yyyy") + "</orderDeadline><district>" + district + "</district><subCountry>" + subCounty + "</subCountry><facilityUid>" + facilityUid + "</facilityUid><cycle>" + cycle + "</cycle><orderType>" + orderType + "</orderType><warehouseZone>" + warehouseZone + "</warehouseZone><warehouse>" + warehouse + "</warehouse><routEmerg>" + routEmerg + "</routEmerg><category>" + category + "</category><lines><partNo>" + partNo + "</partNo> <description>" + description + "</description> <orderQty>" + qty.ToString() + "</orderQty> </lines> </cOrderHeader></ccr:createOrder></soapenv:Body></soapenv:Envelope>";
 
-                        string temp_ = soapString;
-
-                        string xmlSchemaString = temp_.Replace("<district>", "<district><![CDATA[").Replace("</district>", "]]></district>").Replace("<subCountry>", "<subCountry><![CDATA[").Replace("</subCountry>", "]]></subCountry>").Replace("<description>", "<description><![CDATA[").Replace("</description>", "]]></description>");
+                        string xmlSchemaString = soapString.Replace("<district>", "<district><![CDATA[").Replace("</district>", "]]></district>").Replace("<subCountry>", "<subCountry><![CDATA[").Replace("</subCountry>", "]]></subCountry>").Replace("<description>", "<description><![CDATA[").Replace("</description>", "]]></description>");
 
                         XmlDocument soapEnvelopeXml = new XmlDocument();
                         soapEnvelopeXml.LoadXml(xmlSchemaString);

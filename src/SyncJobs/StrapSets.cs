@@ -26,8 +26,7 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
             await Task.Run(() =>
             {
-                List<string> facList = new List<string>();
-                facList = facilityList.getFacilities();
+                List<string> facList = facilityList.getFacilities();
 
                 for (int i = 0; i < facList.Count; i++)
                 {
@@ -42,44 +41,25 @@ namespace SyncDhis2ElmisOrders.SyncJobs
 
                             var order = new Models.LandavelOrder.ProgramOrder();
 
-                            int transId = 1;
-
                             order.orderNo = dr["orderNo"].ToString();
-                            string orderNo = order.orderNo;
                             order.orderDate = Convert.ToDateTime(dr["orderDate"].ToString());
-                            DateTime orderDate = order.orderDate;
                             order.orderPrepDate = Convert.ToDateTime(dr["orderPrepDate"].ToString());
-                            DateTime orderPrepDate = order.orderPrepDate;
                             order.orderDeadline = Convert.ToDateTime(dr["orderDeadline"].ToString());
-                            DateTime orderDeadline = order.orderDeadline;
                             order.district = dr["district"].ToString();
-                            string district = order.district;
                             order.subCounty = dr["subCounty"].ToString();
-                            string subCounty = order.subCounty;
                             order.facilityUid = dr["facilityUid"].ToString();
-                            string facilityUid = order.facilityUid;
                             order.cycle = dr["cycle"].ToString();
-                            string cycle = order.cycle;
                             order.orderType = dr["orderType"].ToString();
-                            string orderType = order.orderType;
                             order.warehouse = dr["warehouse"].ToString();
-                            string warehouse = order.warehouse;
                             order.warehouseZone = dr["warehouseZone"].ToString();
-                            string warehouseZone = order.warehouseZone;
                             order.routeEmerg = dr["routeEmerg"].ToString();
-                            string routEmerg = order.routeEmerg;
                             order.category = dr["category"].ToString();
-                            string category = order.category;
                             Models.LandavelOrder.OrderedItem line = new Models.LandavelOrder.OrderedItem();
 
                             line.partNo = dr["partNo"].ToString();
-                            string partNo = line.partNo;
                             line.description = dr["description"].ToString();
-                            string description = line.description;
-                            var qty = line.orderQty = Convert.ToInt32(dr["orderQty"].ToString());
-                            Models.LandavelOrder.OrderedItem[] objline = new Models.LandavelOrder.OrderedItem[] { line };
-
-                            order.OrderedItems = objline;
+                            line.orderQty = Convert.ToInt32(dr["orderQty"].ToString());
+                            order.OrderedItems = new Models.LandavelOrder.OrderedItem[] { line };
 
                             orders.Add(order);
                         }
